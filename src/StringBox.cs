@@ -56,6 +56,8 @@ namespace StringBox
                     {
                         case Keys.V:
                             Paste();
+                            // Mono's TextBox would paste the clipboard again after KeyDown.
+                            e.Handled = true;
                             break;
                         case Keys.C:
                             Copy();
