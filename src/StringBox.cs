@@ -55,7 +55,10 @@ namespace StringBox
                     switch (e.KeyCode)
                     {
                         case Keys.V:
-                            Paste();
+                            // Pasted text must pass the same checks as a typed key.
+                            var s = Text.Substring(0, SelectionStart) + Clipboard.GetText() + Text.Substring(SelectionStart + SelectionLength);
+                            if (Clipboard.ContainsText() && regex.Match(s).Length == s.Length && IsValid(s))
+                                Paste();
                             // Mono's TextBox would paste the clipboard again after KeyDown.
                             e.Handled = true;
                             break;
@@ -125,9 +128,9 @@ namespace StringBox
             var split = str.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
             foreach(var s in split)
             {
-                // The pattern caps each group at three digits, so the value is at most 999 and the
-                // range check decides.
-                var i = Convert.ToInt32(s);
+                // Dots are optional in the pattern, so a group may run to twelve digits; Int64 holds
+                // it and the range check decides.
+                var i = Convert.ToInt64(s);
                 if (i < 0 || i > 255)
                     return false;
             }
@@ -174,7 +177,7 @@ namespace StringBox
             var ipsplit = ippart.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var s in ipsplit)
             {
-                var i = Convert.ToInt32(s);
+                var i = Convert.ToInt64(s);
                 if (i < 0 || i > 255)
                     return false;
             }
@@ -195,7 +198,7 @@ namespace StringBox
     {
         public StringEmailAddress()
         {
-            Pattern = @"(?i)[\da-z!#$%'*+-/=?^_`{|}~.]*[@]?[\da-z-.]*";
+            Pattern = @"(?i)[\da-z!#$%'*+\-/=?^_`{|}~.]*[@]?[\da-z-.]*";
         }
 
         public override bool IsComplete()
@@ -261,6 +264,9 @@ namespace StringBox
             if (str.Contains(":::"))
                 return false;
             if (rxDoubleColon.Matches(str).Count > 1)
+                return false;
+            // The pattern lets groups run together, but a group holds at most four hex digits.
+            if (str.Split(':').Any(g => g.Length > 4))
                 return false;
             return true;
         }

@@ -74,6 +74,11 @@ namespace StringBox.Tests
             to.SelectionStart = 1;
             Assert.True(Down(to, Keys.Control | Keys.V).Handled);
             Assert.Equal("a65b", to.Text);
+            // Text the box would refuse if typed is not pasted.
+            Clipboard.SetText("25525525525");
+            var ip = new StringIPv4();
+            Assert.True(Down(ip, Keys.Control | Keys.V).Handled);
+            Assert.Equal("", ip.Text);
         }
 
         [Fact]
