@@ -207,7 +207,7 @@ namespace StringBox
             {
                 // The MailAddress constructor throws on text it cannot parse, and that is reported
                 // as incomplete.
-                var ma = new System.Net.Mail.MailAddress(this.Text);
+                new System.Net.Mail.MailAddress(this.Text);
                 return true;
             }
             catch
@@ -219,18 +219,18 @@ namespace StringBox
         protected override bool IsValid(string str)
         {
             // At most one '@' is allowed. The checks below apply to the part before it.
-            var countinstr = str.Count(f => f == '@');
-            if (countinstr > 1)
+            var atCount = str.Count(f => f == '@');
+            if (atCount > 1)
                 return false;
             var splitstr = str.Split(new char[] { '@' }, StringSplitOptions.RemoveEmptyEntries);
-            var partsince = splitstr.Length > 0 ? splitstr[0] : string.Empty;
+            var localPart = splitstr.Length > 0 ? splitstr[0] : string.Empty;
             // A leading or trailing dot before '@' is refused only once '@' has been typed,
             // because the local part may still be growing.
-            if (partsince.StartsWith(".") && str.Contains("@") == true)
+            if (localPart.StartsWith(".") && str.Contains("@"))
                 return false;
-            if (partsince.EndsWith(".") && str.Contains("@") == true)
+            if (localPart.EndsWith(".") && str.Contains("@"))
                 return false;
-            if (partsince.Contains(".."))
+            if (localPart.Contains(".."))
                 return false;
             return true;
         }
