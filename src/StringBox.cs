@@ -161,13 +161,13 @@ namespace StringBox
         public override bool IsComplete()
         {
             var split = this.Text.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-            var actual = true;
+            var complete = true;
             if (split.Length != 2)
-                actual = false;
+                complete = false;
             var ipsplit = this.Text.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
             if (ipsplit.Length != 4)
-                actual = false;
-            return actual;
+                complete = false;
+            return complete;
         }
 
         protected override bool IsValid(string str)
