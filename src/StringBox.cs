@@ -292,14 +292,14 @@ namespace StringBox
                 return false;
             if (split.Length > 2 && split[2].Length != 4)
                 return false;
-            var ac = Convert.ToInt32(split[0]);
-            if (ac < 200 || ac > 999)
+            var areaCode = Convert.ToInt32(split[0]);
+            if (areaCode < 200 || areaCode > 999)
                 return false;
-            var ex = Convert.ToInt32(split[1]);
-            if (ex < 200 || ex > 999)
+            var exchange = Convert.ToInt32(split[1]);
+            if (exchange < 200 || exchange > 999)
                 return false;
             // The 911 exchange is never complete, matching the refusal of it while typing.
-            if (ex == 911)
+            if (exchange == 911)
                 return false;
 
             return true;
