@@ -25,7 +25,7 @@ namespace StringBox
         private string _pattern;
         private Regex regex;
 
-        public StringBox() : base()
+        public StringBox()
         {
             KeyPress += StringBox_KeyPress;
             KeyDown += StringBox_KeyDown;
